@@ -174,7 +174,7 @@ public class NetworkManager : UnityEngine.MonoBehaviour {
 		Debug.Log(TAG+"Could not connect to server: " + error);
 	}
 	public void OnGUI(){
-		
+		gameui.OnGUI();
 	}
 	public void MasterQuestionTimerStart()
 	{

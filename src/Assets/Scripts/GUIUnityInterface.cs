@@ -3,7 +3,6 @@ using System.Collections;
 
 using System.Collections.Generic;
 
-using Log = AndroidLog.Log;
 
 public class GUIUnityInterface
 {
@@ -98,6 +97,26 @@ public class GUIUnityInterface
 	public const int TimerStart = 12;
 	public const int DetectiveStart = 13;
 	public const int EndBot = 14;
+
+	public enum unity_messages
+	{
+		UNITY_SEND_NICKNAME = StartServer,
+		UNITY_SEND_IP = JoinServer,
+		UNITY_SEND_JOIN_LIST = JoinList,
+		UNITY_SEND_LEAVing_BUTTON = Disconnect,
+		UNITY_SEND_EQUATION = MasterEnd,
+		UNITY_SEND_STRING_TO_SERVICE = TurnEnd,
+		FOOTER_SEND_SUBMIT_DIALOG = Attempt,
+		BOT_SEND_DETECTIVE_ANSWER = EndBot
+	}
+
+	public enum timer
+	{
+		equation_display_timer,
+		detective_display_timer,
+		unity_connection_timer
+	}
+
 	public static int idle = 0;
 	public static int join = 1;
 	public static int create = 2;

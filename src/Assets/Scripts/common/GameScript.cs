@@ -96,7 +96,7 @@ public class GameScript
         card.score = score;
         string gameMapperdata = LitJson.JsonMapper.ToJson(card);
         FileInfo theSourceFile = new FileInfo(local.ScoreDir);
-        if (theSourceFile.Exists) { 
+        if (theSourceFile.Directory.Exists) { 
         StreamWriter writer = theSourceFile.CreateText();
         writer.WriteLine(gameMapperdata);
         writer.Close();
@@ -739,6 +739,7 @@ public class GameScript
                                 Network.CloseConnection(p1.player, true);
                             }
                         }
+                        break;
                     }
                 }
             }
@@ -1061,6 +1062,7 @@ public class GameScript
                 {
                     this.players = PlayerHash.Deserialize(xml);
                     Debug.Log("ZZrunning turn_end");
+                    wait.function -= this.TimeOut;
                     for (int i = 0; i < this.players.players.Count; i++)
                     {
                         this.players.players[i].answer = -1;

@@ -691,6 +691,14 @@ public class GameUI
                 sum1.Clear();
                 detsum = string.Empty;
             }
+            else if (tag.Equals("hint"))
+            {
+                if (uinterface.local.hints < params1.maxHintSize)
+                {
+                    uinterface.local.hints = uinterface.local.hints + 1;
+                    uinterface.sendUnityMessage((int)GUIUnityInterface.Hint, HintUpdate());
+                }
+            }
             onclick = false;
         }
 
@@ -705,7 +713,7 @@ public class GameUI
         public bool checkAnswer(string text, List<string> equation)
         {
             int num1 = 0,num2=0;
-            for (int i = 0; i < equation.Count-1; i++)
+            for (int i = 0; i < equation.Count; i++)
             {
                 int result = 0; 
                 if (i % 2 == 0)
