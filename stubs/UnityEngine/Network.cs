@@ -38,7 +38,7 @@ namespace UnityEngine
 		public NetworkPlayer sender;
 	}
 
-	public class NetworkView : Behaviour
+	public class NetworkView : Component
 	{
 		static int lastID;
 		internal static readonly Dictionary<int, NetworkView> views = new Dictionary<int, NetworkView>();

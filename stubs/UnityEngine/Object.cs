@@ -66,7 +66,6 @@ namespace UnityEngine
 				if (GetComponent(r.type) == null) AddComponent(r.type);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = this;
-			c.name = name;
 			foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
 				if (f.FieldType.IsClass && f.FieldType != typeof(string) && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.GetValue(c) == null)
 					f.SetValue(c, Activator.CreateInstance(f.FieldType, true));
@@ -129,9 +128,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Behaviour : Component { }
-
-	public class MonoBehaviour : Behaviour
+	public class MonoBehaviour : Component
 	{
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
