@@ -27,13 +27,13 @@ public class GameTests
         host.WaitScreen("MasterMind is Entering");
     }
 
-    // The client, master, builds 3 + 4; after the bot's reveal the host, detective, gets the pad.
-    static void Reveal(Instance host, Instance client)
+    // The master builds 3 + 4; after the bot's reveal the detective gets the pad.
+    static void Reveal(Instance detective, Instance master)
     {
-        client.Click("3", "+", "4");
-        client.WaitScreen("3 + 4 [GO]");
-        client.Click("GO");
-        host.WaitScreen("Detective is answering");
+        master.Click("3", "+", "4");
+        master.WaitScreen("3 + 4 [GO]");
+        master.Click("GO");
+        detective.WaitScreen("Detective is answering");
     }
 
     [Fact]
@@ -139,9 +139,19 @@ public class GameTests
             host.WaitScreen(DigitPad);
             client.WaitScreen("MasterMind is Entering");
             host.WaitLog("\"puz\":{\"score\":1,\"rank\":1}");
-            string card = File.ReadAllText(Path.Combine(Instance.UserDir(host.Folder), "0", "0.json"));
+            string cardFile = Path.Combine(Instance.UserDir(host.Folder), "0", "0.json");
+            string card = File.ReadAllText(cardFile);
             Assert.Single(Regex.Matches(card, "\"status\""));
             Assert.Contains("\"drawable\":1", card);
+            // The client answers turn 2; in turn 3 the host's Hint keeps its score, and its right answer makes it 2.
+            Reveal(client, host);
+            client.Click("7", "GO");
+            client.WaitScreen("MASTER --------------------\n\n" + DigitPad);
+            Reveal(host, client);
+            host.Click("Hint");
+            host.WaitScreen("2 -- remaining");
+            host.Click("7", "GO");
+            host.Wait(() => File.ReadAllText(cardFile).Contains("\"drawable\":2"), 10, "score card to say 2");
         }
     }
 
@@ -155,8 +165,11 @@ public class GameTests
             Reveal(host, client);
             host.Click("7", "GO");
             host.WaitScreen(DigitPad);
-            Thread.Sleep(35000);
-            Assert.Contains("(M WINDOWS) (D", host.Screen);
+            Thread.Sleep(10000);
+            host.Click("3");
+            Stopwatch clicked = Stopwatch.StartNew();
+            client.WaitScreen("Detective is answering", 45);
+            Assert.True(clicked.Elapsed.TotalSeconds > 30);
             Assert.DoesNotContain("TIMEOUT Detective Timeout Turn Change", host.Log);
         }
     }

@@ -35,7 +35,8 @@ public class RuleTests
         GameScript game = InProcess.Game();
         game.players.addPlayer(new playerInfo.PlayerData() { id = 0, playername = "host" });
         game.players.addPlayer(new playerInfo.PlayerData() { id = 1, playername = "left out" });
-        game.players.addPlayer(new playerInfo.PlayerData() { id = 2, playername = "guest" });
+        game.players.addPlayer(new playerInfo.PlayerData() { id = 2, playername = "also left out" });
+        game.players.addPlayer(new playerInfo.PlayerData() { id = 3, playername = "guest" });
         game.joinPlayerList("[\"host\",\"guest\"]");
         Assert.Equal(new[] { "host", "guest" }, game.jplayers.ConvertAll(p => p.playername));
     }

@@ -152,6 +152,7 @@ public class GameScript
             {
                 Debug.Log(TAG + "removing player " + this.players.players[i].playername);
                 removePlayer(this.players.players[i], true); //disconnect
+                i--;
             }
         }
         this.jplayers = this.players.players;
@@ -446,6 +447,7 @@ public class GameScript
             if (local1.id == players.players[i].id)
             {
                 players.players[i].hints = local1.hints;
+                local1.puz = players.players[i].puz;
             }
 
         }

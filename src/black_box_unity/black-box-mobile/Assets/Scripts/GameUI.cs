@@ -960,10 +960,10 @@ public class GameUI
                 int Minutes = Seconds / 60;
                 string timertext = "" + Minutes + ":" + Seconds;
                 this.txttimer = timertext;
-                if (this.clock_timer != null)
+                if (this.test_timer != null)
                 {
                     Debug.LogError("calling stop the timer " + id);
-                    clock_timer.stop();
+                    test_timer.stop();
                 }
             }
             
