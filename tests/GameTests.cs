@@ -170,6 +170,7 @@ public class GameTests
             Stopwatch clicked = Stopwatch.StartNew();
             client.WaitScreen("Detective is answering", 45);
             Assert.True(clicked.Elapsed.TotalSeconds > 30);
+            Assert.Contains("(M WINDOWS) (D", host.Screen);
             Assert.DoesNotContain("TIMEOUT Detective Timeout Turn Change", host.Log);
         }
     }
