@@ -49,6 +49,7 @@ public class RuleTests
         Assert.True(screen.checkAnswer("3", screen.getArrayEquation("[\"3\"]")));
         Assert.True(screen.checkAnswer("14", new List<string>() { "3", "+", "4", "*", "2" }));
         Assert.False(screen.checkAnswer("11", new List<string>() { "3", "+", "4", "*", "2" }));
+        Assert.False(screen.checkAnswer("3", new List<string>() { "3", "/", "0" }));
         Assert.False(screen.checkAnswer("", new List<string>() { "3" }));
         Assert.Equal("[\"3\"]", screen.getEquation(new List<string>() { "3", "+" }));
         Assert.Equal("", screen.getEquation(new List<string>()));

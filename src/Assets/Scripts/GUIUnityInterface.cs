@@ -322,6 +322,8 @@ public class GUIUnityInterface
 			break;
 
 		case 7:
+		case 8:
+		case 9:
 			updatePlayerData (jsonData, jlocal);
 			break;
 

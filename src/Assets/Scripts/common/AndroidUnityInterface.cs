@@ -18,8 +18,8 @@ public class AndroidUnityInterface
         PUZZLE_SCORE = 5,
         WON = 6,
         PLAYER_JOIN = 7,
-        EXIT = 7,
-        PLAYER_BOTS = 7
+        EXIT = 8,
+        PLAYER_BOTS = 9
     }
 
     public static AndroidUnityInterface getInstance()

@@ -740,6 +740,10 @@ public class GameUI
                     }
                     if (equation[i].Equals("/"))
                     {
+                        if (int.Parse(equation[i + 1]) == 0)
+                        {
+                            return false;
+                        }
                         num1 = num1 / int.Parse(equation[i + 1]);
                     }
                 }
