@@ -103,7 +103,7 @@ public class GUIUnityInterface
 		UNITY_SEND_NICKNAME = StartServer,
 		UNITY_SEND_IP = JoinServer,
 		UNITY_SEND_JOIN_LIST = JoinList,
-		UNITY_SEND_LEAVing_BUTTON = Disconnect,
+		UNITY_SEND_LEAVING_BUTTON = Disconnect,
 		UNITY_SEND_EQUATION = MasterEnd,
 		UNITY_SEND_STRING_TO_SERVICE = TurnEnd,
 		FOOTER_SEND_SUBMIT_DIALOG = Attempt,

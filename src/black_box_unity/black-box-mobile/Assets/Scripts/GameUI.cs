@@ -136,7 +136,7 @@ public class GameUI
             }
             if (uinterface != null && uinterface.local != null)
             {
-                uinterface.sendUnityMessage((int)GUIUnityInterface.unity_messages.UNITY_SEND_LEAVing_BUTTON, "" + uinterface.local.id);
+                uinterface.sendUnityMessage((int)GUIUnityInterface.unity_messages.UNITY_SEND_LEAVING_BUTTON, "" + uinterface.local.id);
             }
             else
             {
