@@ -146,9 +146,7 @@ public class GUIUnityInterface
 
 	public string SerializeLocal ()
 	{
-		string output = string.Empty;
-		output = LitJson.JsonMapper.ToJson (local);
-		return output;
+		return LitJson.JsonMapper.ToJson (local);
 
 	}
 

@@ -504,9 +504,9 @@ public class GameUI
 
         public void updateGameParams()
         {
-            this.params1.master_timeout = (int)uinterface.local.MasterTimeOut;
-            this.params1.detective_timeout = (int)uinterface.local.DetectiveTimeOut;
-            this.params1.maxHintSize = (int)uinterface.local.MaxHint;
+            this.params1.master_timeout = uinterface.local.MasterTimeOut;
+            this.params1.detective_timeout = uinterface.local.DetectiveTimeOut;
+            this.params1.maxHintSize = uinterface.local.MaxHint;
             this.params1.choicesize = this.params1.choicesize + 2;
             if (this.params1.choicesize > this.params1.maxChoicesize)
             {
@@ -674,7 +674,7 @@ public class GameUI
                 {
                     uinterface.local.answer = 1;
                     uinterface.sendUnityMessage((int)GUIUnityInterface.unity_messages.FOOTER_SEND_SUBMIT_DIALOG, HintUpdate());
-                    showSubmitDialog((int)0);
+                    showSubmitDialog(0);
                     masterButtonsDisplay(false);
                     detectiveAnswering(false);
                     footerDisplay(true);
@@ -685,7 +685,7 @@ public class GameUI
                 {
                     uinterface.local.answer = 0;
                     uinterface.sendUnityMessage((int)GUIUnityInterface.unity_messages.FOOTER_SEND_SUBMIT_DIALOG, HintUpdate());
-                    showSubmitDialog((int)1);
+                    showSubmitDialog(1);
                 }
                     
                 sum1.Clear();
@@ -696,7 +696,7 @@ public class GameUI
                 if (uinterface.local.hints < params1.maxHintSize)
                 {
                     uinterface.local.hints = uinterface.local.hints + 1;
-                    uinterface.sendUnityMessage((int)GUIUnityInterface.Hint, HintUpdate());
+                    uinterface.sendUnityMessage(GUIUnityInterface.Hint, HintUpdate());
                 }
             }
             onclick = false;
@@ -715,7 +715,6 @@ public class GameUI
             int num1 = 0,num2=0;
             for (int i = 0; i < equation.Count; i++)
             {
-                int result = 0; 
                 if (i % 2 == 0)
                 {
                     num2 = int.Parse(equation[i]);
@@ -894,12 +893,10 @@ public class GameUI
         }
         public bool runTask(int id, int TimeCounter)
         {
-            int locaTime = TimeCounter;
-
             if (id == (int)GUIUnityInterface.timer.equation_display_timer || id == (int)GUIUnityInterface.timer.detective_display_timer)
             {
-                int Seconds = locaTime % 60;
-                int Minutes = locaTime / 60;
+                int Seconds = TimeCounter % 60;
+                int Minutes = TimeCounter / 60;
                 string timertext = "" + Minutes + ":" + Seconds;
                 txttimer = timertext;
             }
