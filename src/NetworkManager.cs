@@ -104,7 +104,7 @@ public class NetworkManager : UnityEngine.MonoBehaviour {
 		ServerAddress=_ServerAddress;
 		{
 			//Actually connect to server
-			game.initGame(1);
+			game.initGame((int)GameScript.type.client);
 			Network.Connect (ServerAddress, listenPort);
 		}
 	}
@@ -117,7 +117,7 @@ public class NetworkManager : UnityEngine.MonoBehaviour {
 	{
 		TAG = "Server->";
 		Debug.Log(TAG+"StartServer");
-		game.initGame(0);
+		game.initGame((int)GameScript.type.server);
 		Network.InitializeServer (16, listenPort,false);
 	}
 	

@@ -163,7 +163,7 @@ public class GameScript
     {
         for (int i = 0; i < this.players.players.Count; i++)
         {
-            if (this.players.players[i].type == 0)
+            if (this.players.players[i].type == (int)type.server)
             {
                 return this.players.players[i].round;
             }
@@ -397,7 +397,7 @@ public class GameScript
 
         }
 
-        if (this.stype == 0)
+        if (this.stype == (int)type.server)
         {
             manager.getRPC(local1.Serialize(), (int)rpcs.detective_end, new NetworkMessageInfo());
 
@@ -425,7 +425,7 @@ public class GameScript
 
         Debug.Log("puzzleDrop update us"+local);
 
-        if (this.stype == 0)
+        if (this.stype == (int)type.server)
         {
             manager.getRPC(local1.Serialize(), (int)rpcs.hint_update, new NetworkMessageInfo());
 
@@ -454,7 +454,7 @@ public class GameScript
 
         Debug.Log("hint update us" + local);
 
-        if (this.stype == 0)
+        if (this.stype == (int)type.server)
         {
             manager.getRPC(local1.Serialize(), (int)rpcs.hint_update, new NetworkMessageInfo());
 
@@ -549,7 +549,7 @@ public class GameScript
         manager.RPC("getRPC", RPCMode.All, this.players.Serialize(), (int)rpcs.update_puzzle);
             if (count >= players.players.Count - 1)
             {
-                if (this.stype == 0)
+                if (this.stype == (int)type.server)
                 {
                     Debug.LogError(TAG + "urn is ending ");
                     manager.getRPC(this.players.Serialize(), (int)rpcs.turn_end, new NetworkMessageInfo());
@@ -566,7 +566,7 @@ public class GameScript
     public void MasterEnd(string equation)
     {
         updateEquation(equation);
-        if (this.stype == 0)
+        if (this.stype == (int)type.server)
         {
             manager.getRPC(this.players.Serialize(), (int)rpcs.master_end, new NetworkMessageInfo());
         }
@@ -581,7 +581,7 @@ public class GameScript
     {
 
 
-        if (this.stype == 0)
+        if (this.stype == (int)type.server)
         {
             manager.getRPC(this.players.Serialize(), (int)rpcs.turn_end, new NetworkMessageInfo());
 
@@ -655,21 +655,21 @@ public class GameScript
         string finalpath = dirInfo.FullName + "/" + (max + 1) + ".json";
         Debug.LogError("aaaaaaaaaaaaa :" + dirInfo0.FullName + ":" + dirInfo.FullName + ":" + finalpath);
         Debug.LogError("Gam,e name is " + gamename + ":" + playername);
-        if (this.stype == 0)
+        if (this.stype == (int)type.server)
         {
             this.getPlayerInfo().data.gamename = gamename;
             this.getPlayerInfo().data.playername = playername;
             this.getPlayerInfo().data.turn = true;
-            this.getPlayerInfo().data.type = 0;
+            this.getPlayerInfo().data.type = (int)type.server;
             this.getPlayerInfo().data.ScoreDir = finalpath;
             TAG = "Server->";
         }
-        else if (this.stype == 1)
+        else if (this.stype == (int)type.client)
         {
             this.getPlayerInfo().data.gamename = gamename;
             this.getPlayerInfo().data.playername = playername;
             this.getPlayerInfo().data.turn = false;
-            this.getPlayerInfo().data.type = 1;
+            this.getPlayerInfo().data.type = (int)type.client;
             this.getPlayerInfo().data.ScoreDir = finalpath;
             TAG = "Client->";
         }
@@ -680,11 +680,11 @@ public class GameScript
     public void onInit()
     {
         Debug.Log(TAG + "onInit");
-        if (this.stype == 0)//server
+        if (this.stype == (int)type.server)//server
         {
             serviceRPC(this.getPlayerInfo().Serialize(), (int)rpcs.join, new NetworkMessageInfo());
         }
-        if (this.stype == 1)//client
+        if (this.stype == (int)type.client)//client
         {
             manager.RPC("getRPC", RPCMode.Server, this.getPlayerInfo().Serialize(), (int)rpcs.join);
         }
@@ -728,7 +728,7 @@ public class GameScript
                             JoinPlayer(p1);
                             manager.RPC("getRPC", p1.player, this.players.Serialize(), (int)rpcs.turn);
                             manager.RPC("getRPC", p1.player, this.players.Serialize(), (int)rpcs.turn_start);
-                            if (p1.type != 0)
+                            if (p1.type != (int)type.server)
                             {
                                 manager.RPC("getRPC", RPCMode.Server, this.players.Serialize(), (int)rpcs.turn_end);
                             }
@@ -788,7 +788,7 @@ public class GameScript
     {
 
         Debug.Log("calling disconnect for " + s);
-        if (this.local.type != 0)
+        if (this.local.type != (int)type.server)
         {
             manager.RPC("getRPC", RPCMode.Server, s, (int)rpcs.disconnect);
         }

@@ -769,7 +769,7 @@ public class GameUI
             {
                 for (int i = 0; i < uinterface.list.Length; i++)
                 {
-                    if (uinterface.list[i].type == 0)
+                    if (uinterface.list[i].type == GUIUnityInterface.server_type.server)
                     {
                         sumstring = uinterface.list[i].equation;
                     }
