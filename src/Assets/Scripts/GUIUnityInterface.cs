@@ -232,7 +232,7 @@ public class GUIUnityInterface
 		Log.e ("ZZ", "Waiting for frame to end");
 
 		switch (code) {
-		case -1:
+		case (int)AndroidUnityInterface.msgTypes.WAIT_THERE_TURN:
 			updatePlayerData (jsonData, jlocal);
 			if (local != null && local.type == server_type.client) {
 				state.state = wait_turn;
@@ -241,7 +241,7 @@ public class GUIUnityInterface
 
 			}
 			break;
-		case JoinServer:
+		case (int)AndroidUnityInterface.msgTypes.TURN_START:
 			Log.e (TAG, "received data is " + jsonData + "-------------" + jlocal);
 			updatePlayerData (jsonData, jlocal);
 			if (local != null && local.type == server_type.client) {
@@ -260,7 +260,7 @@ public class GUIUnityInterface
 				state.state = detective;
 			break;
 
-		case 2:
+		case (int)AndroidUnityInterface.msgTypes.TURN_CHANGE:
 			updatePlayerData (jsonData, jlocal);
 			if (local.turn)
 				state.state = master;
@@ -272,7 +272,7 @@ public class GUIUnityInterface
 				screen.TurnChange ();
 			}
 			break;
-		case 3:
+		case (int)AndroidUnityInterface.msgTypes.FIND_MASTER:
 			updatePlayerData (jsonData, jlocal);
 			if (local.turn)
 				state.state = master;
@@ -288,7 +288,7 @@ public class GUIUnityInterface
 			break;
 
 
-		case 4:
+		case (int)AndroidUnityInterface.msgTypes.REVEAL_BOT:
 			updatePlayerData (jsonData, jlocal);
 
 			if (local.turn)
@@ -308,20 +308,20 @@ public class GUIUnityInterface
 
 
 			break;
-		case 5:
+		case (int)AndroidUnityInterface.msgTypes.PUZZLE_SCORE:
 			Log.e ("ZZ", "update live puzzle");
 			updatePlayerData (jsonData, jlocal);
 			Log.e ("ZZ", "completed update live puzzle");
 			break;
 
-		case 6:
+		case (int)AndroidUnityInterface.msgTypes.WON:
 			Log.e ("ZZ", "showing scorecard");
 			updatePlayerData (jsonData, jlocal);
 			break;
 
-		case 7:
-		case 8:
-		case 9:
+		case (int)AndroidUnityInterface.msgTypes.PLAYER_JOIN:
+		case (int)AndroidUnityInterface.msgTypes.EXIT:
+		case (int)AndroidUnityInterface.msgTypes.PLAYER_BOTS:
 			updatePlayerData (jsonData, jlocal);
 			break;
 

@@ -11,7 +11,7 @@ public class AndroidUnityInterface
     public enum msgTypes
     {
         WAIT_THERE_TURN = -1,
-        TURN_START = GUIUnityInterface.JoinServer,
+        TURN_START = 1,
         TURN_CHANGE = 2,
         FIND_MASTER = 3,
         REVEAL_BOT = 4,
