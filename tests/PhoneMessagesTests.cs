@@ -6,7 +6,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// Job 13: the phone side's messages go to the host's GameController with UnityPlayer.UnitySendMessage. The host is
+// The phone side's messages go to the host's GameController with UnityPlayer.UnitySendMessage. The host is
 // this process's own scene, run frame by frame; a client instance joins it over loopback.
 public class PhoneMessagesTests
 {
